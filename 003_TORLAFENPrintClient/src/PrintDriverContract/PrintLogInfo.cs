@@ -44,7 +44,7 @@ namespace TORLAFEN.PrintClient.PrintDriverContract
 
         public void Log(LogData l)
         {
-            // MachineName is never set on entries here, so it goes out as null.
+            l.MachineName = machineName;
             logs.Add(l);
             FlushIfApplicable();
         }

@@ -1,0 +1,3 @@
+^XA
+^FO50,50^A0N,40,40^FDTest label^FS
+^XZ
