@@ -34,7 +34,12 @@ void Record(HttpContext context, string what, JsonElement body)
     recorded.Enqueue(new { What = what, Body = body });
 }
 ConcurrentQueue<PrintRequest> Queue(string terminal) => queues.GetOrAdd(terminal.ToUpperInvariant(), _ => new());
-void Enqueue(string terminal, string dataXml) => Queue(terminal).Enqueue(new PrintRequest(Interlocked.Increment(ref nextRequestId), dataXml));
+int Enqueue(string terminal, string dataXml)
+{
+    var request = new PrintRequest(Interlocked.Increment(ref nextRequestId), dataXml);
+    Queue(terminal).Enqueue(request);
+    return request.Id;
+}
 object Fail(string property, string message) => new { IsSuccess = false, Faults = new[] { new { PropertyName = property, ErrorMessage = message } } };
 
 var print = app.MapGroup("/{clientId}/print");
@@ -131,8 +136,7 @@ app.MapPost("/stub/queue", async (HttpContext c, string terminal) =>
 {
     var dataXml = await new StreamReader(c.Request.Body).ReadToEndAsync();
     Show(c, dataXml);
-    Enqueue(terminal, dataXml);
-    return Results.Ok();
+    return Results.Ok(Enqueue(terminal, dataXml));
 });
 app.MapGet("/stub/recorded", () => recorded.ToArray());
 
