@@ -22,7 +22,15 @@ public sealed class PrintServer : IDisposable
     private readonly Process process;
     private readonly HttpClient http = new();
 
-    public PrintServer()
+    public PrintServer() : this("--TracingEnabled true --TracingBufferSize 0 --TracingBufferFlushIntervalMs 0")
+    {
+    }
+
+    /// <summary>
+    /// Options go to the stand-in as they are; files are served from the stand-in's own folder
+    /// unless options name another with --Files.
+    /// </summary>
+    internal PrintServer(string options)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -42,7 +50,7 @@ public sealed class PrintServer : IDisposable
 
         process = Process.Start(new ProcessStartInfo("dotnet",
             $"\"{Path.Combine(Root, "stubs", "PrintServer", "bin", "Debug", "net10.0", "PrintServer.dll")}\" --urls {Url} --AccessToken {Token} " +
-            $"--TracingEnabled true --TracingBufferSize 0 --TracingBufferFlushIntervalMs 0 --Files \"{Path.Combine(Root, "stubs", "PrintServer", "files")}\"")
+            $"--Files \"{Path.Combine(Root, "stubs", "PrintServer", "files")}\" {options}")
         { UseShellExecute = false, RedirectStandardOutput = true });
         process.OutputDataReceived += (_, e) => { if (e.Data != null) Console.Enqueue(e.Data); };
         process.BeginOutputReadLine();
