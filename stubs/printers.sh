@@ -5,7 +5,9 @@
 set -e
 grep -q '^PreserveJobFiles Yes' /etc/cups/cupsd.conf || echo 'PreserveJobFiles Yes' >> /etc/cups/cupsd.conf
 grep -q '^FileDevice Yes' /etc/cups/cups-files.conf || echo 'FileDevice Yes' >> /etc/cups/cups-files.conf
-pgrep -x cupsd >/dev/null || cupsd
+# A cupsd that the package already started reloads the settings above on SIGHUP.
+pkill -HUP -x cupsd || cupsd
+sleep 1
 for i in $(seq 50); do lpstat -r >/dev/null 2>&1 && break; sleep 0.2; done
 for queue in PDF Labels; do
   lpadmin -p "$queue" -E -v file:///dev/null -m raw 2>/dev/null
