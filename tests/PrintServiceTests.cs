@@ -121,6 +121,46 @@ public class PrintServiceTests : IDisposable
     }
 
     [Fact]
+    public void MissingTemplateOrPdfTool_ReportsFaultsAndPollingGoesOn()
+    {
+        var pdf = Register("PDF", PrintTypes.Generic);
+        var label = Register("Labels", PrintTypes.ZPL);
+        StartService();
+
+        Assert.NotNull(server.Reported("fault", server.Queue(pdf, PrintSetting(server.FileUrl("missing.pdf"), 1))));
+        Assert.NotNull(server.Reported("fault", server.Queue(label, PrintSetting(server.FileUrl("missing.zpl"), 1))));
+        var toolPath = JsonConfigManager.Settings.PdfToolPath;
+        JsonConfigManager.Settings.PdfToolPath = Path.Combine(Root, "no-such-tool");
+        try
+        {
+            var request = server.Queue(pdf, PrintSetting(server.FileUrl("sample.pdf"), 1));
+            Assert.StartsWith("Missing PDF print tool:", server.Reported("fault", request)?.GetProperty("message").GetString());
+        }
+        finally
+        {
+            JsonConfigManager.Settings.PdfToolPath = toolPath;
+        }
+        Assert.NotNull(server.Reported("completion", server.Queue(pdf, PrintSetting(server.FileUrl("sample.pdf"), 1))));
+    }
+
+    [Fact]
+    public void TraceEntries_AreSentAsOneBatchOnceTheBufferIsExceeded()
+    {
+        var batches = server.Recorded("log").Count;
+        var logger = new PrintLogInfo(api, "test", 2, int.MaxValue, "MACHINE-1");
+
+        logger.Log("A", "first", "", 0, "T");
+        logger.Log("A", "second", "", 0, "T");
+        Thread.Sleep(500);
+        Assert.Equal(batches, server.Recorded("log").Count);
+        logger.Log("A", "third", "", 0, "T");
+
+        var batch = Assert.Single(server.Recorded("log").Skip(batches)).GetProperty("messages").EnumerateArray().ToList();
+        Assert.Equal(new[] { "first", "second", "third" }, batch.Select(e => e.GetProperty("message").GetString()));
+        Assert.All(batch, e => Assert.Equal("MACHINE-1", e.GetProperty("machineName").GetString()));
+    }
+
+    [Fact]
     public void Unregister_RemovesThatTerminalWhileTheOthersGoOn()
     {
         var removed = Register("Labels", PrintTypes.ZPL);
