@@ -45,19 +45,12 @@ public class DesktopClientTests : IDisposable
             }
         };
         watcher.Start();
-        terminals.Add(Register("PDF", PrintTypes.Generic));
+        terminals.Add(RegisterTerminal(api, "PDF", PrintTypes.Generic));
         var services = new ServiceCollection();
         typeof(MainForm).Assembly.GetType("TORLAFEN.PrintClient.Program")
             .GetMethod("ConfigureServices", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { services });
         mainForm = services.BuildServiceProvider().GetRequiredService<MainForm>();
         mainForm.Show();
-    }
-
-    private string Register(string printer, string printType)
-    {
-        var name = printType + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        Assert.True(api.Register(name, api.GetPrintTypes().Single(t => t.Name == printType).Id, printer).IsSuccess);
-        return name;
     }
 
     private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.Json;
+using TORLAFEN.PrintClient.Api;
 using Xunit;
 
 namespace tests;
@@ -84,6 +85,16 @@ public sealed class PrintServer : IDisposable
     public List<JsonElement> Recorded(string what) =>
         JsonDocument.Parse(http.GetStringAsync(Url + "/stub/recorded").Result).RootElement.EnumerateArray()
             .Where(r => r.GetProperty("what").GetString() == what).Select(r => r.GetProperty("body")).ToList();
+
+    /// <summary>
+    /// Registers a terminal of this machine under a new name.
+    /// </summary>
+    public static string RegisterTerminal(IPrintApiClient api, string printer, string printType)
+    {
+        var name = printType + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        Assert.True(api.Register(name, api.GetPrintTypes().Single(t => t.Name == printType).Id, printer).IsSuccess);
+        return name;
+    }
 
     public static bool Eventually(Func<bool> condition, int seconds = 30)
     {

@@ -41,9 +41,7 @@ public class PrintServiceTests : IDisposable
 
     private string Register(string printer, string printType)
     {
-        var name = printType + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        var typeId = api.GetPrintTypes().Single(t => t.Name == printType).Id;
-        Assert.True(api.Register(name, typeId, printer).IsSuccess);
+        var name = RegisterTerminal(api, printer, printType);
         terminals.Add(name);
         return name;
     }
