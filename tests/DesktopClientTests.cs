@@ -46,11 +46,17 @@ public class DesktopClientTests : IDisposable
         };
         watcher.Start();
         terminals.Add(RegisterTerminal(api, "PDF", PrintTypes.Generic));
+        mainForm = OpenMainForm();
+    }
+
+    private static MainForm OpenMainForm()
+    {
         var services = new ServiceCollection();
         typeof(MainForm).Assembly.GetType("TORLAFEN.PrintClient.Program")
             .GetMethod("ConfigureServices", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { services });
-        mainForm = services.BuildServiceProvider().GetRequiredService<MainForm>();
-        mainForm.Show();
+        var form = services.BuildServiceProvider().GetRequiredService<MainForm>();
+        form.Show();
+        return form;
     }
 
     private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
@@ -82,6 +88,26 @@ public class DesktopClientTests : IDisposable
         Assert.Contains(Listed(), row => row.SequenceEqual(new[] { terminals[0], "PDF", PrintTypes.Generic }));
         Assert.Equal("Connected", Find<Label>(mainForm, "labelStatus").Text);
         Assert.Empty(messages);
+    }
+
+    [Fact]
+    public void Opens_WithoutSettings_AsksForThemFirst()
+    {
+        try
+        {
+            JsonConfigManager.Settings.ApiUrl = "";
+            onServiceUrlForm = form => Fill(form, server.Url, Token);
+
+            using var firstRun = OpenMainForm();
+
+            Assert.True(JsonConfigManager.SettingsValid);
+            Assert.Equal("Connected", Find<Label>(firstRun, "labelStatus").Text);
+            Assert.Empty(messages);
+        }
+        finally
+        {
+            JsonConfigManager.UpdateApiUrl(server.Url, "test");
+        }
     }
 
     [Fact]

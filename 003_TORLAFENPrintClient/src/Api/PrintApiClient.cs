@@ -27,8 +27,8 @@ namespace TORLAFEN.PrintClient.Api
         public PrintApiClient() 
         {
             // Base address and access token are read once here; later settings changes take effect
-            // only after ReloadBaseAddress.
-            _httpClient = new HttpClient() { BaseAddress = new Uri(JsonConfigManager.Settings.FullApiUrl) };
+            // only after ReloadBaseAddress. Without settings, each call throws until then.
+            _httpClient = new HttpClient() { BaseAddress = JsonConfigManager.SettingsValid ? new Uri(JsonConfigManager.Settings.FullApiUrl) : null };
             _httpClient.DefaultRequestHeaders.Clear();
             _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             _httpClient.DefaultRequestHeaders.Add("Authorization", "AccessToken " + JsonConfigManager.Settings.AccessToken);
