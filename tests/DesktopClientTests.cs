@@ -135,6 +135,7 @@ public class DesktopClientTests : IDisposable
     [Fact]
     public void ConnectionSettings_RefusesATextThatIsNoAbsoluteUriAndAWrongToken()
     {
+        var saved = SettingsFile();
         try
         {
             InConnectionSettings(form =>
@@ -147,6 +148,9 @@ public class DesktopClientTests : IDisposable
 
             Assert.Equal("Invalid URI: The format of the URI could not be determined.", messages[0]);
             Assert.Equal("Access Token missing or incorrect. Check Access Token", messages[1]);
+            // Refused settings are neither kept nor used.
+            Assert.Equal(saved, SettingsFile());
+            Assert.Equal("Connected", Find<Label>(mainForm, "labelStatus").Text);
         }
         finally
         {

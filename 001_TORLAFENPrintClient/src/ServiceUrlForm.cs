@@ -30,6 +30,7 @@ public partial class ServiceUrlForm : Form
         if(this.textBoxAccessToken.Text.Length > 0){
           this.textBoxAccessToken.PasswordChar = '*';
         }
+        this.AccessTokenToggle.Text = this.textBoxAccessToken.PasswordChar == '*' ? "Show" : "Hide";
     }
 
     private void buttonSave_Click(object sender, EventArgs e)
@@ -51,15 +52,17 @@ public partial class ServiceUrlForm : Form
 
     private bool SaveApiUrl()
     {
+        var saved = (JsonConfigManager.Settings.ApiUrl, JsonConfigManager.Settings.ClientId, JsonConfigManager.Settings.AccessToken);
         try
         {
             // Settings are written before the base address is reloaded, so the client picks up the
-            // new URL.
+            // new URL; refused ones are put back.
             JsonConfigManager.UpdateApiUrl(this.textBoxServiceUrl.Text, this.TextBoxClientId.Text);
             JsonConfigManager.UpdateAccessToken(this.textBoxAccessToken.Text);
             _printApiClient.ReloadBaseAddress();
             if (!this.ValidateApiUrl())
             {
+                RestoreSettings(saved);
                 return false;
             }
             return true;
@@ -67,8 +70,21 @@ public partial class ServiceUrlForm : Form
         catch (Exception exception)
         {
             MessageBox.Show(exception.Message, "TORLAFEN.PrintClient", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+            RestoreSettings(saved);
             return false;
         }
+    }
+
+    /// <summary>
+    /// Writes the settings back as they were and points the shared client at them again; without
+    /// settings its calls throw anyway.
+    /// </summary>
+    private void RestoreSettings((string ApiUrl, string ClientId, string AccessToken) saved)
+    {
+        JsonConfigManager.UpdateApiUrl(saved.ApiUrl, saved.ClientId ?? string.Empty);
+        JsonConfigManager.UpdateAccessToken(saved.AccessToken);
+        if (JsonConfigManager.SettingsValid)
+            _printApiClient.ReloadBaseAddress();
     }
 
     /// <summary>
