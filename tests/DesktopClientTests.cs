@@ -208,8 +208,15 @@ public class DesktopClientTests : IDisposable
         Assert.Contains(Listed(), row => row.SequenceEqual(new[] { label, "Labels", PrintTypes.ZPL }));
         Assert.Equal(new[] { "Print terminal name must not be empty." }, messages);
         // What a print service reads when it starts.
-        var configurationHost = new DriverConfigurationHost(api);
+        var printApiClient = new PrintApiClient();
+        var configurationHost = new DriverConfigurationHost(printApiClient);
         configurationHost.ReadConfiguration();
+        Assert.True(configurationHost.IsConfigured(pdf) && configurationHost.IsConfigured(label));
+        // A reload that gets no terminals back keeps those read before.
+        JsonConfigManager.Settings.ApiUrl = server.Url + "/gone";
+        printApiClient.ReloadBaseAddress();
+        JsonConfigManager.Settings.ApiUrl = server.Url;
+        configurationHost.ReloadConfiguration();
         Assert.True(configurationHost.IsConfigured(pdf) && configurationHost.IsConfigured(label));
     }
 

@@ -105,6 +105,8 @@ public class PrintServiceTests : IDisposable
         Assert.True(Eventually(() => Cups.CompletedJobs("Labels").Except(jobsBefore).Count() == 3));
         var label = File.ReadAllBytes(Path.Combine(Root, "stubs", "PrintServer", "files", "label.zpl"));
         Assert.All(Cups.CompletedJobs("Labels").Except(jobsBefore), job => Assert.Equal(label, Cups.SpooledData(job)));
+        // Request data with curly braces is printed like any other.
+        Assert.NotNull(server.Reported("completion", server.Queue(terminal, PrintSetting(server.FileUrl("label.zpl") + "?batch={7}", 1))));
     }
 
     [Fact]

@@ -154,9 +154,7 @@ namespace TORLAFEN.PrintClient.Api
 
         public List<PrintRequestData> GetPrintRequests(string printTerminalName, string version)
         {
-            // Query values are inserted unescaped, so names containing & or = change the query
-            // string.
-            return GetDataSync<Api.Responses.PrintRequestsResponse>($"requests?printTerminalName={printTerminalName}&printClientVersion={version}&machineIdentifier={SharedConfigManager.MachineIdentifier}")?.PrintRequests;
+            return GetDataSync<Api.Responses.PrintRequestsResponse>($"requests?printTerminalName={Uri.EscapeDataString(printTerminalName)}&printClientVersion={version}&machineIdentifier={SharedConfigManager.MachineIdentifier}")?.PrintRequests;
         }
 
         public Api.Responses.Response RegisterPrintClient()

@@ -184,12 +184,13 @@ namespace TORLAFEN.PrintClient.PrintDriverContract
             // Clearing the flag before pulsing matters, so the woken poll loop sees false and
             // exits instead of waiting again.
             canContinue = false;
-            // Signal to shut down if it's waiting for the next pollling interval.
+            // Signal to shut down if it's waiting for the next pollling interval. PadLock is shared
+            // by every driver, so all are woken; the others poll once early and wait again.
             lock (PadLock)
             {
                 try
                 {
-                    Monitor.Pulse(PadLock);
+                    Monitor.PulseAll(PadLock);
                 }
                 catch (Exception ex) when (ex is ArgumentNullException || ex is SynchronizationLockException)
                 {
@@ -218,7 +219,7 @@ namespace TORLAFEN.PrintClient.PrintDriverContract
                 {
                     try
                     {
-                        LogEvent(String.Format("{0} - Checking req for " + PrintTerminalName, DateTime.UtcNow.ToString()));
+                        LogEvent(String.Format("{0} - Checking req for {1}", DateTime.UtcNow.ToString(), PrintTerminalName));
                         var versionId = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                         // The running assembly version goes with every request.
                         data = _printApiClient.GetPrintRequests(PrintTerminalName, versionId);
@@ -226,7 +227,7 @@ namespace TORLAFEN.PrintClient.PrintDriverContract
 
                     catch (Exception ex)
                     {
-                        LogEvent(String.Format("{0} - Checking req error : " + ex, DateTime.UtcNow.ToString()));
+                        LogEvent(String.Format("{0} - Checking req error : {1}", DateTime.UtcNow.ToString(), ex));
                         //Sometimes the server is unresponsive, has an internal error, or the client is unable to connect for various reasons.
 
                         //This will just automatically handle it and try again on the next polling interval.
@@ -242,7 +243,7 @@ namespace TORLAFEN.PrintClient.PrintDriverContract
                         {
                             try
                             {
-                                LogEvent(String.Format("{0} - Processing " + r.DataXml, DateTime.UtcNow.ToString()));
+                                LogEvent(String.Format("{0} - Processing {1}", DateTime.UtcNow.ToString(), r.DataXml));
                                 // A "REMOVE" request (any case) deletes this terminal's
                                 // configuration and stops the loop. Remaining requests in the
                                 // batch still get processed, because return only leaves the
@@ -269,7 +270,7 @@ namespace TORLAFEN.PrintClient.PrintDriverContract
                             }
                             catch (Exception ex)
                             {
-                                LogEvent(String.Format("{0} - Failed to process with " + ex, DateTime.UtcNow.ToString()));
+                                LogEvent(String.Format("{0} - Failed to process with {1}", DateTime.UtcNow.ToString(), ex));
                                 Log(ActionIdentifier, string.Format("Failed to process. Error: {0}", ex.Message), string.Empty, r.Id, printTerminalName);
                                 // If this report itself throws, the outer catch handles it and the
                                 // rest of the batch is skipped.

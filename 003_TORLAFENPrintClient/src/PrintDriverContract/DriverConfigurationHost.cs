@@ -46,24 +46,24 @@ namespace TORLAFEN.PrintClient.PrintDriverContract
 
         public void ReloadConfiguration()
         {
-            // Clearing first matters, because ReadConfiguration appends and would otherwise
-            // duplicate terminals.
-            driverConfigurations = null;
+            // ReadConfiguration replaces the terminals only once they are read, so a failed read
+            // keeps those loaded before.
             ReadConfiguration();
         }
 
         /// <summary>
-        /// Appends terminals for this machine. A null or failed API result leaves the existing list
-        /// as it is.
+        /// Replaces the list with the terminals for this machine, retrying a call that throws. A
+        /// null or failed API result leaves the existing list as it is.
         /// </summary>
         public void ReadConfiguration()
         {
             if (driverConfigurations == null)
                 driverConfigurations = new List<DriverConfiguration>();
 
-            var apiResult = _printApiClient.GetPrintClientTerminals(SharedConfigManager.MachineIdentifier);
+            var apiResult = _resiliencePipeline.Execute(() => _printApiClient.GetPrintClientTerminals(SharedConfigManager.MachineIdentifier));
             if (apiResult != null && apiResult.IsSuccess)
             {
+                driverConfigurations.Clear();
                 foreach (var terminal in apiResult.Terminals)
                 {
                     driverConfigurations.Add(new DriverConfiguration
