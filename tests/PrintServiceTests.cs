@@ -221,6 +221,10 @@ public class PrintServiceTests : IDisposable
         var terminal = Register("Labels", PrintTypes.ZPL);
         var host = StartService();
         Assert.True(Eventually(() => Polls(terminal) > 0));
+        // A startup attempt run again, as the retry pipeline does, replaces the drivers it started.
+        var service = host.Services.GetServices<IHostedService>().OfType<Service>().Single();
+        typeof(Service).GetMethod("RetryStartupConfiguration", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(service, new object[] { CancellationToken.None });
 
         host.StopAsync().Wait();
         Thread.Sleep(1000);

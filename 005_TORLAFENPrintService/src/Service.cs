@@ -54,7 +54,7 @@ public class Service : IHostedService
 
     private void ServiceStarter(CancellationToken cancellationToken)
     {
-        PrintWorkspace.LogEvent(Workspace.ModuleName, "Service starter", EventLogEntryType.Error);
+        PrintWorkspace.LogEvent(Workspace.ModuleName, "Service starter", EventLogEntryType.Information);
 
         //Startup retries in case API server is not configured
         try
@@ -125,9 +125,9 @@ public class Service : IHostedService
                 driverConfiguration.PrinterName,
                 JsonConfigManager.Settings.ClientId);
 
-            //Add or update print driver
+            //Add or update print driver; one loaded by an earlier startup attempt is stopped
             loadedDrivers.AddOrUpdate(driverConfiguration.PrintTerminalName, printDriver,
-                (key, oldValue) => printDriver);
+                (key, oldValue) => { oldValue.Dispose(); return printDriver; });
         }
     }
 
