@@ -39,6 +39,8 @@ public static class PdfPrintHelper
         string filename = null;
         // Blocks on the async download, so callers wait until the whole PDF is in memory.
         byte[] data = printApiClient.DownloadDataAsync(url).GetAwaiter().GetResult();
+        if (data == null)
+            throw new InvalidOperationException("Download failed:" + url);
         filename = Path.GetTempFileName();
         File.WriteAllBytes(filename, data);
 
@@ -71,29 +73,36 @@ public static class PdfPrintHelper
 
         // Embedded quotes are escaped so the printer name stays one quoted argument.
         var safePrinterName = printerName?.Replace("\"", "\\\"");
-        for (var i = 0; i < numberOfCopies; i++)
-        {
-            // Each copy waits up to 300000 ms (five minutes); a copy still running after that does
-            // not stop the next one.
-            Process.Start(toolPath, string.Format(parameterFormat, safePrinterName, filename)).WaitForExit(300000);
-        }
-        if (withTrace)
-        {
-            sw.Stop();
-            var ldEntry = new LogData();
-            ldEntry.Message = $"...Sent to print (PdfPrintHelper) in {sw.ElapsedMilliseconds} ms";
-            ldEntry.DetailInfo = url;
-            ldEntry.DatetimeStamp = DateTime.UtcNow;
-            logData.Add(ldEntry);
-        }
-
-        // Cleanup failures are swallowed so a locked temporary file never hides a finished print.
         try
         {
-            if (File.Exists(filename))
-                File.Delete(filename);
+            for (var i = 0; i < numberOfCopies; i++)
+            {
+                // Each copy waits up to 300000 ms (five minutes); a copy still running after that does
+                // not stop the next one.
+                using var process = Process.Start(toolPath, string.Format(parameterFormat, safePrinterName, filename));
+                process.WaitForExit(300000);
+            }
+            if (withTrace)
+            {
+                sw.Stop();
+                var ldEntry = new LogData();
+                ldEntry.Message = $"...Sent to print (PdfPrintHelper) in {sw.ElapsedMilliseconds} ms";
+                ldEntry.DetailInfo = url;
+                ldEntry.DatetimeStamp = DateTime.UtcNow;
+                logData.Add(ldEntry);
+            }
         }
-        catch { }
+        finally
+        {
+            // Cleanup failures are swallowed so a locked temporary file never hides a finished print
+            // or the error that stopped it.
+            try
+            {
+                if (File.Exists(filename))
+                    File.Delete(filename);
+            }
+            catch { }
+        }
 
         return logData;
     }

@@ -24,7 +24,8 @@ public class PrintDriver : BasePrintDriver
         try
         {
             Log(ActionIdentifier, "Download starting", printSetting.PrintTemplateUrl, 0, PrintTerminalName);
-            var label = _printApiClient.DownloadStringAsync(printSetting.PrintTemplateUrl).GetAwaiter().GetResult();
+            var label = _printApiClient.DownloadStringAsync(printSetting.PrintTemplateUrl).GetAwaiter().GetResult()
+                ?? throw new InvalidOperationException("Download failed:" + printSetting.PrintTemplateUrl);
             var bytes = Encoding.UTF8.GetBytes(label);
 
             Log(ActionIdentifier, $"Sending for printing...({printSetting.NumberOfCopies} copies)", printSetting.PrintTemplateUrl, 0, PrintTerminalName);
