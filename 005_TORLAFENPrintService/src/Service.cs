@@ -112,7 +112,7 @@ public class Service : IHostedService
                 "Loading print driver..." + driverConfiguration.PrinterName, EventLogEntryType.Information);
 
             BasePrintDriver printDriver;
-            if (driverConfiguration.PrinterType == "ZPL")
+            if (driverConfiguration.PrinterType == PrintTypes.ZPL)
                 printDriver = new PrintClient.ZPL.PrintDriver();
             else
                 printDriver = new PrintClient.Generic.PrintDriver();
