@@ -109,8 +109,8 @@ public partial class ServiceUrlForm : Form
 
     private void ServiceUrlForm_KeyPress(object sender, KeyPressEventArgs e)
     {
-        // 27 is the Escape character; KeyPreview lets the form see it before the focused control.
-        if (e.KeyChar == 27)
+        // KeyPreview lets the form see Escape before the focused control.
+        if (e.KeyChar == (char)Keys.Escape)
         {
             CloseWizard();
         }
