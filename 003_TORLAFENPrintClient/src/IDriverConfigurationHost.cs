@@ -9,9 +9,9 @@ public interface IDriverConfigurationHost
     List<TORLAFEN.PrintClient.PrintDriverContract.DriverConfiguration> DriverConfigurations { get; }
 
     /// <summary>
-    /// Takes the driver assembly's file name as the key.
+    /// Takes the print terminal name as the key.
     /// </summary>
-    bool IsConfigured(string assyFileName);
+    bool IsConfigured(string printTerminalName);
     void ReadConfiguration();
     /// <summary>
     /// Reloads configuration that has already been read.

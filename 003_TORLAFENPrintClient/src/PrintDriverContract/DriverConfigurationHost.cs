@@ -24,17 +24,14 @@ namespace TORLAFEN.PrintClient.PrintDriverContract
             get { return driverConfigurations; }
         }
 
-        /// <summary>
-        /// Despite the parameter name, this compares against terminal names.
-        /// </summary>
-        public bool IsConfigured(string assyFileName)
+        public bool IsConfigured(string printTerminalName)
         {
             bool result = false;
             if (driverConfigurations != null)
             {
                 foreach (DriverConfiguration item in driverConfigurations)
                 {
-                    if (item.PrintTerminalName == assyFileName)
+                    if (item.PrintTerminalName == printTerminalName)
                     {
                         result = true;
                         break;
