@@ -27,7 +27,6 @@ internal static class Program
 
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
-        var printList = (args.Length == 1 && (args[0] == "/1"));
 
         // MainForm is scoped but resolved from the root provider, so it lives as long as the
         // process.
